@@ -7,7 +7,6 @@ using PaintDotNet.Effects;
 using PaintDotNet.IndirectUI;
 using PaintDotNet.PropertySystem;
 using PaintDotNet.Rendering;
-using SpotCenterEffect;
 using Xunit;
 using Names = SpotCenterEffect.SpotCenterEffectPlugin.PropertyNames;
 
