@@ -59,7 +59,14 @@ namespace SpotCenterEffect.Example
       SpotCenterEffectPlugin effect = new SpotCenterEffectPlugin();
       Console.WriteLine("Menu: " + effect.SubMenuName + " > " + effect.Name + ", icon " + effect.Image.Width + "x" + effect.Image.Height);
 
-      Surface src = Load(input);
+      // The host renders into a copy of the source.
+      Surface src;
+      Surface dst;
+      using (Bitmap bitmap = new Bitmap(input))
+      {
+        src = ToSurface(bitmap);
+        dst = ToSurface(bitmap);
+      }
       effect.EnvironmentParameters = new EffectEnvironmentParameters(primary, ColorBgra.FromOpaqueInt32(0xFFFFFF), src, selection);
       PropertyCollection props = effect.CreatePropertyCollection();
       try
@@ -103,7 +110,6 @@ namespace SpotCenterEffect.Example
       Console.WriteLine("Help (" + window[ControlInfoPropertyNames.WindowHelpContentType].Value + "):");
       Console.WriteLine(window[ControlInfoPropertyNames.WindowHelpContent].Value);
 
-      Surface dst = Load(input);
       effect.SetRenderInfo(new PropertyBasedEffectConfigToken(props), new RenderArgs(dst), new RenderArgs(src));
       effect.Render(new[] { effect.EnvironmentParameters.GetSelection(src.Bounds).GetBoundsInt() }, 0, 1);
       dst.CreateAliasedBitmap(dst.Bounds).Save(output, ImageFormat.Png);
@@ -112,21 +118,18 @@ namespace SpotCenterEffect.Example
       return 0;
     }
 
-    private static Surface Load(string path)
+    private static Surface ToSurface(Bitmap bitmap)
     {
-      using (Bitmap bitmap = new Bitmap(path))
+      Surface surface = new Surface(bitmap.Width, bitmap.Height);
+      for (int y = 0; y < bitmap.Height; y++)
       {
-        Surface surface = new Surface(bitmap.Width, bitmap.Height);
-        for (int y = 0; y < bitmap.Height; y++)
+        for (int x = 0; x < bitmap.Width; x++)
         {
-          for (int x = 0; x < bitmap.Width; x++)
-          {
-            Color c = bitmap.GetPixel(x, y);
-            surface[x, y] = new ColorBgra { B = c.B, G = c.G, R = c.R, A = c.A };
-          }
+          Color c = bitmap.GetPixel(x, y);
+          surface[x, y] = new ColorBgra { B = c.B, G = c.G, R = c.R, A = c.A };
         }
-        return surface;
       }
+      return surface;
     }
 
     // Sets a property from Name=Value as the dialog would: SpotColor as RRGGBB, SpotAdjst as x,y,
