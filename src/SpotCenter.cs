@@ -394,10 +394,10 @@ namespace SpotCenterEffect
           break;
       }
 
-      // The cast truncates toward zero. With the property limited to -1..1, only exactly ±1 moves
-      // the centre; 0.8 becomes 0.
-      CenterX += (int)SpotAdjst.First;
-      CenterY += (int)SpotAdjst.Second;
+      // The pad spans the selection bounds under it, so -1..1 moves the centre by up to half their
+      // width and height, truncated toward zero.
+      CenterX += (int)(SpotAdjst.First * rect.Width / 2);
+      CenterY += (int)(SpotAdjst.Second * rect.Height / 2);
 
       // Clamping keeps the marker inside the selection bounds, so a canvas centre outside the
       // selection is pulled to its nearest edge.

@@ -154,6 +154,9 @@ namespace SpotCenterEffect.Tests
     {
       Assert.Equal(new[] { new Point(9, 7), new Point(8, 8), new Point(9, 8), new Point(10, 8), new Point(9, 9) },
         Marked(new[] { new Rectangle(4, 4, 10, 8) }));
+      // The offset pad spans the selection bounds: half-way right is a quarter of the width.
+      Assert.Equal(new[] { new Point(11, 5), new Point(10, 6), new Point(11, 6), new Point(12, 6), new Point(11, 7) },
+        Marked(new[] { new Rectangle(4, 4, 10, 8) }, Set(Names.SpotAdjst, Pair.Create(0.5, -0.5))));
     }
 
     [Fact]
