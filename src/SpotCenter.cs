@@ -79,14 +79,14 @@ namespace SpotCenterEffect
     /// Read once when the type is initialised. EnglishName equals "French" or "Russian" only for
     /// the neutral cultures, so a regional culture falls back to English.
     /// </summary>
-    public static string CICC = CultureInfo.CurrentUICulture.EnglishName;
+    public static string UICultureEnglishName = CultureInfo.CurrentUICulture.EnglishName;
 
     public static string StaticName
     {
       get
       {
-        if (CICC == "French") return "Pointer le centre";
-        else if (CICC == "Russian") return "Определить центр";
+        if (UICultureEnglishName == "French") return "Pointer le centre";
+        else if (UICultureEnglishName == "Russian") return "Определить центр";
         else return "Spot the Center";
       }
     }
@@ -114,8 +114,8 @@ namespace SpotCenterEffect
     {
       get
       {
-        if (CICC == "French") return "Copyright © 2018 par MelraRio\nTous droits réservés.";
-        else if (CICC == "Russian") return "Copyright ©MelraRio, 2018\nВсе права защищены.";
+        if (UICultureEnglishName == "French") return "Copyright © 2018 par MelraRio\nTous droits réservés.";
+        else if (UICultureEnglishName == "Russian") return "Copyright ©MelraRio, 2018\nВсе права защищены.";
         else return "Copyright © 2018 by MelraRio\nAll rights reserved.";
       }
     }
@@ -226,7 +226,7 @@ namespace SpotCenterEffect
       configUI.SetPropertyControlType(PropertyNames.CenterMode, PropertyControlType.RadioButton);
       PropertyControlInfo copyWhatControl = configUI.FindControlForPropertyName(PropertyNames.CenterMode);
 
-      if (CICC == "French")
+      if (UICultureEnglishName == "French")
       {
         configUI.SetPropertyControlValue(PropertyNames.SpotSizeX, ControlInfoPropertyNames.DisplayName, "Taille du marqueur horizontal");
         configUI.SetPropertyControlValue(PropertyNames.SpotSizeY, ControlInfoPropertyNames.DisplayName, "Taille du marqueur vertical");
@@ -240,7 +240,7 @@ namespace SpotCenterEffect
         copyWhatControl.SetValueDisplayName(CenterMode.CenterCanvas, "Image totale");
         copyWhatControl.SetValueDisplayName(CenterMode.CenterWeight, "Poids de la sélection");
       }
-      else if (CICC == "Russian")
+      else if (UICultureEnglishName == "Russian")
       {
         configUI.SetPropertyControlValue(PropertyNames.SpotSizeX, ControlInfoPropertyNames.DisplayName, "Размер маркера по горизонтали");
         configUI.SetPropertyControlValue(PropertyNames.SpotSizeY, ControlInfoPropertyNames.DisplayName, "Размер маркера по вертикали");

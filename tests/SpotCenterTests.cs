@@ -12,19 +12,21 @@ using Names = SpotCenterEffect.SpotCenterEffectPlugin.PropertyNames;
 
 namespace SpotCenterEffect.Tests
 {
-  // One class, so that the tests that change the culture and CICC never run beside another.
+  // One class, so that the tests that change the culture and UICultureEnglishName never run beside
+  // another.
   public class SpotCenterTests
   {
     private static readonly ColorBgra Black = new ColorBgra { A = 255 };
     private static readonly ColorBgra Red = ColorBgra.FromOpaqueInt32(0xFF0000);
 
-    // CICC is read once, when the type is first touched, so a test sets it as the type would.
+    // UICultureEnglishName is read once, when the type is first touched, so a test sets it as the
+    // type would.
     private static void InCulture(string name, Action test)
     {
       CultureInfo culture = CultureInfo.CurrentUICulture;
-      string cicc = SpotCenterEffectPlugin.CICC;
+      string englishName = SpotCenterEffectPlugin.UICultureEnglishName;
       CultureInfo.CurrentUICulture = new CultureInfo(name);
-      SpotCenterEffectPlugin.CICC = CultureInfo.CurrentUICulture.EnglishName;
+      SpotCenterEffectPlugin.UICultureEnglishName = CultureInfo.CurrentUICulture.EnglishName;
       try
       {
         test();
@@ -32,7 +34,7 @@ namespace SpotCenterEffect.Tests
       finally
       {
         CultureInfo.CurrentUICulture = culture;
-        SpotCenterEffectPlugin.CICC = cicc;
+        SpotCenterEffectPlugin.UICultureEnglishName = englishName;
       }
     }
 
