@@ -224,7 +224,7 @@ namespace SpotCenterEffect
       ImageResource myImageResource = ImageResource.FromImage(this.EnvironmentParameters.SourceSurface.CreateAliasedBitmap(rect));
       configUI.SetPropertyControlValue(PropertyNames.SpotAdjst, ControlInfoPropertyNames.StaticImageUnderlay, myImageResource);
       configUI.SetPropertyControlType(PropertyNames.CenterMode, PropertyControlType.RadioButton);
-      PropertyControlInfo copyWhatControl = configUI.FindControlForPropertyName(PropertyNames.CenterMode);
+      PropertyControlInfo centerModeControl = configUI.FindControlForPropertyName(PropertyNames.CenterMode);
 
       if (UICultureEnglishName == "French")
       {
@@ -236,9 +236,9 @@ namespace SpotCenterEffect
         configUI.SetPropertyControlValue(PropertyNames.SpotAlpha, ControlInfoPropertyNames.DisplayName, "Transparence");
         configUI.SetPropertyControlValue(PropertyNames.SpotAdjst, ControlInfoPropertyNames.DisplayName, "Adjustement");
         configUI.SetPropertyControlValue(PropertyNames.CenterMode, ControlInfoPropertyNames.DisplayName, "Centre à marquer");
-        copyWhatControl.SetValueDisplayName(CenterMode.CenterSelec, "Sélection");
-        copyWhatControl.SetValueDisplayName(CenterMode.CenterCanvas, "Image totale");
-        copyWhatControl.SetValueDisplayName(CenterMode.CenterWeight, "Poids de la sélection");
+        centerModeControl.SetValueDisplayName(CenterMode.CenterSelec, "Sélection");
+        centerModeControl.SetValueDisplayName(CenterMode.CenterCanvas, "Image totale");
+        centerModeControl.SetValueDisplayName(CenterMode.CenterWeight, "Poids de la sélection");
       }
       else if (UICultureEnglishName == "Russian")
       {
@@ -250,9 +250,9 @@ namespace SpotCenterEffect
         configUI.SetPropertyControlValue(PropertyNames.SpotAlpha, ControlInfoPropertyNames.DisplayName, "Прозрачность");
         configUI.SetPropertyControlValue(PropertyNames.SpotAdjst, ControlInfoPropertyNames.DisplayName, "Коррекция");
         configUI.SetPropertyControlValue(PropertyNames.CenterMode, ControlInfoPropertyNames.DisplayName, "Точка центра");
-        copyWhatControl.SetValueDisplayName(CenterMode.CenterSelec, "Выделения");
-        copyWhatControl.SetValueDisplayName(CenterMode.CenterCanvas, "Изображения");
-        copyWhatControl.SetValueDisplayName(CenterMode.CenterWeight, "Средневзвешенная");
+        centerModeControl.SetValueDisplayName(CenterMode.CenterSelec, "Выделения");
+        centerModeControl.SetValueDisplayName(CenterMode.CenterCanvas, "Изображения");
+        centerModeControl.SetValueDisplayName(CenterMode.CenterWeight, "Средневзвешенная");
       }
       else
       {
@@ -264,9 +264,9 @@ namespace SpotCenterEffect
         configUI.SetPropertyControlValue(PropertyNames.SpotAlpha, ControlInfoPropertyNames.DisplayName, "Transparency");
         configUI.SetPropertyControlValue(PropertyNames.SpotAdjst, ControlInfoPropertyNames.DisplayName, "Adjustment");
         configUI.SetPropertyControlValue(PropertyNames.CenterMode, ControlInfoPropertyNames.DisplayName, "Spot Center");
-        copyWhatControl.SetValueDisplayName(CenterMode.CenterSelec, "Selection");
-        copyWhatControl.SetValueDisplayName(CenterMode.CenterCanvas, "Canvas");
-        copyWhatControl.SetValueDisplayName(CenterMode.CenterWeight, "Weight");
+        centerModeControl.SetValueDisplayName(CenterMode.CenterSelec, "Selection");
+        centerModeControl.SetValueDisplayName(CenterMode.CenterCanvas, "Canvas");
+        centerModeControl.SetValueDisplayName(CenterMode.CenterWeight, "Weight");
       }
       return configUI;
     }
