@@ -406,7 +406,7 @@ namespace SpotCenterEffect
       if (CenterY < rect.Top) CenterY = rect.Top;
       if (CenterY > rect.Bottom - 1) CenterY = rect.Bottom - 1;
 
-      bool H = false, Cy = false;
+      bool Sy = false, Cy = false;
       ColorBgra cpix = SpotColor;
       // SpotAlpha 0..255 maps to 0.0..1.0.
       double intensity = (SpotAlpha) / 255.0;
@@ -417,7 +417,7 @@ namespace SpotCenterEffect
         // The vertical arm covers rows within SpotSizeY of the centre whose distance is a multiple
         // of SpotSteps. SpotSteps is at least 1, so the modulo never divides by zero. Size 4 with
         // steps 2 marks offsets 0, ±2 and ±4, and size 0 gives a single dot.
-        H = Math.Abs(y - CenterY) <= SpotSizeY; H &= Math.Abs(y - CenterY) % SpotSteps == 0;
+        Sy = Math.Abs(y - CenterY) <= SpotSizeY; Sy &= Math.Abs(y - CenterY) % SpotSteps == 0;
         Cy = y == CenterY;
         for (int x = rect.Left; x < rect.Right; x++)
         {
@@ -426,7 +426,7 @@ namespace SpotCenterEffect
           ColorBgra srcpix = src[x, y];
           // The horizontal arm lies only on row CenterY and the vertical arm only on column
           // CenterX, and only selected pixels are painted.
-          if (((Sx && Cy) || (H && Cx)) && sel.IsVisible(x, y))
+          if (((Sx && Cy) || (Sy && Cx)) && sel.IsVisible(x, y))
           {
             // Full opacity skips the blend and uses the colour as it is.
             if (SpotAlpha == 255) srcpix = cpix;
