@@ -67,7 +67,7 @@ namespace SpotCenterEffect.Example
         src = ToSurface(bitmap);
         dst = ToSurface(bitmap);
       }
-      effect.EnvironmentParameters = new EffectEnvironmentParameters(primary, ColorBgra.FromOpaqueInt32(0xFFFFFF), src, selection);
+      effect.EnvironmentParameters = new EffectEnvironmentParameters(primary, src, selection);
       PropertyCollection props = effect.CreatePropertyCollection();
       try
       {

@@ -177,8 +177,6 @@ namespace SpotCenterEffect
 
       ColorBgra PrimaryColor = EnvironmentParameters.PrimaryColor;
       PrimaryColor.A = 255;
-      ColorBgra SecondaryColor = EnvironmentParameters.SecondaryColor;
-      SecondaryColor.A = 255;
 
       props.Add(new Int32Property(PropertyNames.SpotSizeX, 1, 0, 1000));
       props.Add(new Int32Property(PropertyNames.SpotSizeY, 1, 0, 1000));
@@ -190,8 +188,7 @@ namespace SpotCenterEffect
       props.Add(new Int32Property(PropertyNames.SpotColor, ColorBgra.ToOpaqueInt32(PrimaryColor), 0, 0xffffff));
       props.Add(new Int32Property(PropertyNames.SpotAlpha, 255, 0, 255));
       props.Add(new DoubleVectorProperty(PropertyNames.SpotAdjst, Pair.Create(0.0, 0.0), Pair.Create(-1.0, -1.0), Pair.Create(1.0, 1.0)));
-      CenterMode defaultCenterMode = Enum.IsDefined(typeof(CenterMode), 0) ? (CenterMode)0 : (CenterMode)0;
-      props.Add(StaticListChoiceProperty.CreateForEnum(PropertyNames.CenterMode, defaultCenterMode, false));
+      props.Add(StaticListChoiceProperty.CreateForEnum(PropertyNames.CenterMode, CenterMode.CenterSelec, false));
 
       List<PropertyCollectionRule> propRules = new List<PropertyCollectionRule>();
       // While SpotSizes is true, which is the default, the horizontal and vertical sizes move
@@ -274,7 +271,7 @@ namespace SpotCenterEffect
     protected override void OnCustomizeConfigUIWindowProperties(PropertyCollection props)
     {
       props[ControlInfoPropertyNames.WindowHelpContentType].Value = WindowHelpContentType.PlainText;
-      Version AssemblyVersion = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version;
+      Version AssemblyVersion = Assembly.GetExecutingAssembly().GetName().Version;
       string ToolVersion = " V" + AssemblyVersion.Major + "." + AssemblyVersion.Minor + "." + AssemblyVersion.Build + "." + AssemblyVersion.Revision + "\n\n" + StaticDescription + "\n";
       props[ControlInfoPropertyNames.WindowTitle].Value = StaticName;
       props[ControlInfoPropertyNames.WindowHelpContent].Value = StaticName + ToolVersion + "\n" + StaticCopyright;
@@ -407,9 +404,8 @@ namespace SpotCenterEffect
       if (CenterY > rect.Bottom - 1) CenterY = rect.Bottom - 1;
 
       bool Sy = false, Cy = false;
-      ColorBgra cpix = SpotColor;
       // SpotAlpha 0..255 maps to 0.0..1.0.
-      double intensity = (SpotAlpha) / 255.0;
+      double intensity = SpotAlpha / 255.0;
       for (int y = rect.Top; y < rect.Bottom; y++)
       {
         // Cancelling leaves the rows already written in dst.
@@ -429,8 +425,8 @@ namespace SpotCenterEffect
           if (((Sx && Cy) || (Sy && Cx)) && sel.IsVisible(x, y))
           {
             // Full opacity skips the blend and uses the colour as it is.
-            if (SpotAlpha == 255) srcpix = cpix;
-            else srcpix = EffectMix(cpix, srcpix, intensity);
+            if (SpotAlpha == 255) srcpix = SpotColor;
+            else srcpix = EffectMix(SpotColor, srcpix, intensity);
           }
           dst[x, y] = srcpix;
         }
@@ -443,10 +439,10 @@ namespace SpotCenterEffect
     /// </summary>
     private ColorBgra EffectMix(ColorBgra dstpix, ColorBgra srcpix, double intensity)
     {
-      dstpix.R = (byte)(((double)dstpix.R * (intensity)) + (1 - intensity) * (double)srcpix.R);
-      dstpix.G = (byte)(((double)dstpix.G * (intensity)) + (1 - intensity) * (double)srcpix.G);
-      dstpix.B = (byte)(((double)dstpix.B * (intensity)) + (1 - intensity) * (double)srcpix.B);
-      dstpix.A = (byte)(((double)dstpix.A * (intensity)) + (1 - intensity) * (double)srcpix.A);
+      dstpix.R = (byte)(dstpix.R * intensity + (1 - intensity) * srcpix.R);
+      dstpix.G = (byte)(dstpix.G * intensity + (1 - intensity) * srcpix.G);
+      dstpix.B = (byte)(dstpix.B * intensity + (1 - intensity) * srcpix.B);
+      dstpix.A = (byte)(dstpix.A * intensity + (1 - intensity) * srcpix.A);
       return dstpix;
     }
 

@@ -14,24 +14,21 @@ namespace PaintDotNet.Effects
   }
 
   /// <summary>
-  /// What the host hands the effect: its colours, the image, and the selection's rectangles (none
-  /// when nothing is selected).
+  /// What the host hands the effect: its primary colour, the image, and the selection's rectangles
+  /// (none when nothing is selected).
   /// </summary>
   public class EffectEnvironmentParameters
   {
     private readonly Rectangle[] selection;
 
-    public EffectEnvironmentParameters(ColorBgra primaryColor, ColorBgra secondaryColor, Surface sourceSurface, params Rectangle[] selection)
+    public EffectEnvironmentParameters(ColorBgra primaryColor, Surface sourceSurface, params Rectangle[] selection)
     {
       PrimaryColor = primaryColor;
-      SecondaryColor = secondaryColor;
       SourceSurface = sourceSurface;
       this.selection = selection;
     }
 
     public ColorBgra PrimaryColor { get; private set; }
-
-    public ColorBgra SecondaryColor { get; private set; }
 
     public Surface SourceSurface { get; private set; }
 

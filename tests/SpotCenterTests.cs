@@ -61,7 +61,7 @@ namespace SpotCenterEffect.Tests
 
     private static SpotCenterEffectPlugin CreateEffect(params Rectangle[] selection)
     {
-      return new SpotCenterEffectPlugin { EnvironmentParameters = new EffectEnvironmentParameters(Red, Black, BlackImage(), selection) };
+      return new SpotCenterEffectPlugin { EnvironmentParameters = new EffectEnvironmentParameters(Red, BlackImage(), selection) };
     }
 
     // Renders as the host does, into a copy of the source.
@@ -128,7 +128,7 @@ namespace SpotCenterEffect.Tests
       {
         SpotCenterEffectPlugin effect = new SpotCenterEffectPlugin
         {
-          EnvironmentParameters = new EffectEnvironmentParameters(new ColorBgra { R = 10, G = 20, B = 30, A = 100 }, Black, BlackImage(), new Rectangle(2, 3, 8, 5))
+          EnvironmentParameters = new EffectEnvironmentParameters(new ColorBgra { R = 10, G = 20, B = 30, A = 100 }, BlackImage(), new Rectangle(2, 3, 8, 5))
         };
         PropertyCollection props = effect.CreatePropertyCollection();
         Assert.Equal(0x0A141E, props[Names.SpotColor].Value);
