@@ -1,17 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
-using System.Windows.Forms;
 using System.Drawing;
 using PaintDotNet;
 using PaintDotNet.Effects;
 using PaintDotNet.IndirectUI;
 using PaintDotNet.PropertySystem;
 using PaintDotNet.Rendering;
-using System.Resources;
 using System.Globalization;
-using System.IO;
-using System.Xml.XPath;
 
 namespace SpotCenterEffect
 {
